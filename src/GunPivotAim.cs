@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class GunPivotAim : MonoBehaviour
+{
+    public Transform gunPivot;
+    public Transform aimTarget;
+
+    // Update is called once per frame
+    void Update()
+    {
+        gunPivot.LookAt(aimTarget);
+    }
+}
