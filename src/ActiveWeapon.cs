@@ -296,4 +296,15 @@ public partial class ActiveWeapon : NetworkBehaviour
         var transformSlot = GetSlot((int)weaponSlot);
         SetActiveWeaponSlot(transformSlot, true);
     }
+
+    void SetActiveWeaponSlot(Transform slot, bool active)
+    {
+        if (slot == null)
+            return;
+
+        foreach (var weaponSlot in weaponSlots)
+        {
+            weaponSlot.gameObject.SetActive(weaponSlot == slot && active);
+        }
+    }
 }
