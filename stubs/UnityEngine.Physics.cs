@@ -94,7 +94,8 @@ namespace UnityEngine
 
     /// <summary>
     /// A box of center ± (0.5, height / 2, 0.5). Move goes sideways, then up or down, each axis stopping at the
-    /// face of a solid collider in the way, as the controller's side pass and vertical pass do.
+    /// face of a solid collider in the way, as the controller's side pass and vertical pass do: a hit's moveDirection
+    /// is the direction of the pass that was stopped (the horizontal motion, or straight up or down).
     /// </summary>
     public class CharacterController : Collider
     {

@@ -294,6 +294,7 @@ public class JobTests
 
         var body = new GameObject("Body");
         body.transform.position = new Vector3(0, 0, -1);
+        body.AddComponent<NetworkIdentity>();
         var controller = body.AddComponent<CharacterController>();
         controller.center = new Vector3(0, 1, 0);
         Assert.DoesNotContain("Weapon spawned", Output(() => controller.Move(new Vector3(0, 0, -2))));
