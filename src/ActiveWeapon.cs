@@ -271,7 +271,7 @@ public partial class ActiveWeapon : NetworkBehaviour
         Debug.Log(weaponSlots[0]);
         Debug.Log(spawnedObject);
 
-        spawnedObject.transform.parent = weaponSlots[0];
+        spawnedObject.transform.parent = weaponSlots[(int)spawnedObject.GetComponent<RaycastWeapon>().weaponSlot];
         spawnedObject.transform.localPosition = spawnedObject.GetComponent<RaycastWeapon>().offset;
         spawnedObject.transform.localRotation = Quaternion.Euler(0, spawnedObject.GetComponent<RaycastWeapon>().rotation, 0);
         spawnedObject.transform.localScale = new Vector3(1f, 1f, 1f);

@@ -56,6 +56,10 @@ public class Health : NetworkBehaviour
     public void AddDamage(float damage)
     {
         sync_health -= damage;
+        if (sync_health <= 0)
+        {
+            isDead = true;
+        }
     }
     
     [Command]

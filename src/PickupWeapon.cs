@@ -20,9 +20,7 @@ public class PickupWeapon : NetworkBehaviour
                 {
                     GameObject weapon =  Instantiate(weaponPrefab.gameObject);
 
-                    NetworkServer.AddPlayerForConnection(player.connectionToClient, weapon);
-
-                    NetworkServer.Spawn(weapon);
+                    NetworkServer.Spawn(weapon, player.connectionToClient);
 
                     Debug.Log("Weapon spawned");
                 }

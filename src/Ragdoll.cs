@@ -26,7 +26,7 @@ public class Ragdoll : NetworkBehaviour
             rigidbody.isKinematic = true;
         }
 
-        _characterController.detectCollisions = false;
+        _characterController.detectCollisions = true;
         _animator.enabled = true;
         _animatorRigs.enabled = true;
     }

@@ -51,7 +51,7 @@ namespace Mirror
         public static NetworkConnectionToClient localConnection { get; private set; }
         internal static double startTime;
 
-        // The last value of each hooked SyncVar of each spawned object, as the host's client has seen it.
+        // The last value of each SyncVar of each spawned object, as the host's client has seen it.
         private static readonly Dictionary<(NetworkBehaviour, FieldInfo), object> seen = new();
 
         /// <summary>Starts the host: the server and its own client, with the local connection.</summary>
@@ -70,12 +70,14 @@ namespace Mirror
             NetworkManager.startPositions.Clear();
         }
 
-        public static void Spawn(GameObject obj)
+        public static void Spawn(GameObject obj, NetworkConnectionToClient ownerConnection = null)
         {
+            if (ownerConnection != null)
+                obj.GetComponent<NetworkIdentity>().AssignClientAuthority(ownerConnection);
             foreach (var behaviour in obj.GetComponentsInChildren<NetworkBehaviour>())
             {
                 behaviour.OnStartClient();
-                foreach (var field in Hooked(behaviour))
+                foreach (var field in SyncVars(behaviour))
                     seen[(behaviour, field)] = field.GetValue(behaviour);
             }
         }
@@ -92,29 +94,37 @@ namespace Mirror
             return true;
         }
 
-        // After each frame: each changed SyncVar calls its hook with (old, new), as the server's update arrives.
+        // After each frame the host's client takes the server's update: each object's changed SyncVars arrive in the
+        // order they are declared, and a hooked one calls its hook with (old, new) before the later ones arrive.
         internal static void Sync()
         {
-            foreach (var ((behaviour, field), old) in seen.ToList())
+            foreach (var behaviour in seen.Keys.Select(key => key.Item1).Distinct().ToList())
             {
+                var fields = SyncVars(behaviour).ToList();
                 if (!behaviour)
                 {
-                    seen.Remove((behaviour, field));
+                    fields.ForEach(field => seen.Remove((behaviour, field)));
                     continue;
                 }
-                var value = field.GetValue(behaviour);
-                if (Equals(value, old))
-                    continue;
-                seen[(behaviour, field)] = value;
-                var hook = field.GetCustomAttribute<SyncVarAttribute>().hook;
-                behaviour.GetType().GetMethod(hook, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .Invoke(behaviour, new[] { old, value });
+                var values = fields.ToDictionary(field => field, field => field.GetValue(behaviour));
+                var changed = fields.Where(field => !Equals(values[field], seen[(behaviour, field)])).ToList();
+                changed.ForEach(field => field.SetValue(behaviour, seen[(behaviour, field)]));
+                foreach (var field in changed)
+                {
+                    var old = seen[(behaviour, field)];
+                    // A value that an earlier hook set on the server stands.
+                    var value = Equals(field.GetValue(behaviour), old) ? values[field] : field.GetValue(behaviour);
+                    field.SetValue(behaviour, seen[(behaviour, field)] = value);
+                    if (field.GetCustomAttribute<SyncVarAttribute>().hook is string hook)
+                        behaviour.GetType().GetMethod(hook, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                            .Invoke(behaviour, new[] { old, value });
+                }
             }
         }
 
-        private static IEnumerable<FieldInfo> Hooked(NetworkBehaviour behaviour) =>
+        private static IEnumerable<FieldInfo> SyncVars(NetworkBehaviour behaviour) =>
             behaviour.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(f => f.GetCustomAttribute<SyncVarAttribute>()?.hook != null);
+                .Where(f => f.GetCustomAttribute<SyncVarAttribute>() != null);
     }
 
     public static class NetworkTime

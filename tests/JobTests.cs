@@ -186,6 +186,12 @@ public class JobTests
         Assert.False(old);
         Assert.True(weapon);
         Assert.Same(host.GetComponent<ActiveWeapon>().weaponSlots[0], weapon.transform.parent);
+
+        // A weapon of the secondary slot goes to that slot.
+        scene.weaponPrefab.GetComponent<RaycastWeapon>().weaponSlot = ActiveWeapon.WeaponSlots.Secondary;
+        Play(1);
+        Play(1, KeyCode.H);
+        Assert.Same(host.GetComponent<ActiveWeapon>().weaponSlots[1], weapon.transform.parent);
     }
 
     [Fact]
@@ -290,7 +296,9 @@ public class JobTests
     public void J13_WalkingIntoThePickupSpawnsAWeaponButABodyWithoutActiveWeaponDoesNot()
     {
         Play(10);
+        scene.weaponPrefab.tag = "Picked up";
         Assert.Contains("Weapon spawned", Output(() => Play(40, KeyCode.S)));
+        Assert.Same(NetworkServer.localConnection, GameObject.FindGameObjectWithTag("Picked up").GetComponent<NetworkIdentity>().connectionToClient);
 
         var body = new GameObject("Body");
         body.transform.position = new Vector3(0, 0, -1);
