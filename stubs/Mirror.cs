@@ -89,8 +89,7 @@ namespace Mirror
             if (conn.identity != null)
                 return false;
             conn.identity = player.GetComponent<NetworkIdentity>();
-            conn.identity.AssignClientAuthority(conn);
-            Spawn(player);
+            Spawn(player, conn);
             return true;
         }
 
