@@ -60,12 +60,6 @@ public class RaycastWeapon : NetworkBehaviour
     [Client]
     public void UpdateFiring(float deltaTime)
     {
-        if (!NetworkClient.active)
-        {
-            Debug.LogWarning("[Client] function 'System.Void RaycastWeapon::UpdateFiring(System.Single)' called when client was not active");
-            return;
-        }
-
         _accumulatedTime += deltaTime;
         float fireInterval = 1.0f / fireRate;
         while (_accumulatedTime >= 0.0f)
@@ -78,12 +72,6 @@ public class RaycastWeapon : NetworkBehaviour
     [Client]
     public void StartFiring()
     {
-        if (!NetworkClient.active)
-        {
-            Debug.LogWarning("[Client] function 'System.Void RaycastWeapon::StartFiring()' called when client was not active");
-            return;
-        }
-
         isFiring = true;
         _accumulatedTime = 0.0f;
     }
@@ -91,12 +79,6 @@ public class RaycastWeapon : NetworkBehaviour
     [Client]
     public void StopFiring()
     {
-        if (!NetworkClient.active)
-        {
-            Debug.LogWarning("[Client] function 'System.Void RaycastWeapon::StopFiring()' called when client was not active");
-            return;
-        }
-
         isFiring = false;
         recoil.ResetRecoil();
     }
@@ -238,12 +220,6 @@ public class RaycastWeapon : NetworkBehaviour
     [Client]
     public void PreFireBullet(GameObject origin)
     {
-        if (!NetworkClient.active)
-        {
-            Debug.LogWarning("[Client] function 'System.Void RaycastWeapon::PreFireBullet(UnityEngine.GameObject)' called when client was not active");
-            return;
-        }
-
         Vector3 velocity = origin.transform.forward * bulletSpeed;
         velocity.x += Random.Range(-bulletSpray, bulletSpray);
         velocity.y += Random.Range(-bulletSpray, bulletSpray);

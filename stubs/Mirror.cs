@@ -40,11 +40,6 @@ namespace Mirror
         public virtual void OnStartClient() { }
     }
 
-    public static class NetworkClient
-    {
-        public static bool active { get; internal set; }
-    }
-
     public static class NetworkServer
     {
         public static bool active { get; private set; }
@@ -57,14 +52,14 @@ namespace Mirror
         /// <summary>Starts the host: the server and its own client, with the local connection.</summary>
         public static void StartHost()
         {
-            active = NetworkClient.active = true;
+            active = true;
             localConnection = new NetworkConnectionToClient();
             startTime = Time.time;
         }
 
         internal static void Reset()
         {
-            active = NetworkClient.active = false;
+            active = false;
             localConnection = null;
             seen.Clear();
             NetworkManager.startPositions.Clear();
