@@ -195,14 +195,14 @@ public partial class ActiveWeapon : NetworkBehaviour
 
         Quaternion targetRotation = Quaternion.LerpUnclamped(previousCapture.rotation, currentCapture.rotation, 1 + (float)(rtt / lagCompensationSettings.captureInterval));
 
-        double rate = (double)angle / ((double)Time.deltaTime);
+        double rate = (double)angle / Time.deltaTime;
 
         Vector3 eulerRotation = currentCapture.rotation.eulerAngles;
 
         float a1 = (float)(rtt / 2 / lagCompensationSettings.captureInterval);
 
         Vector3 a = currentCapture.position - previousCapture.position;
-        double speed = (double)a.magnitude / ((double)Time.deltaTime);
+        double speed = (double)a.magnitude / Time.deltaTime;
 
 
         Debug.Log(string.Format("rtt : {0}, angle: {1}, position: {2}", rtt, angle, a.magnitude));
