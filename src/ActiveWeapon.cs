@@ -6,7 +6,7 @@ using UnityEngine;
 
 public partial class ActiveWeapon : NetworkBehaviour
 {
-    private Queue<KeyValuePair<double, PlayerCapture>> captureDictionary = new Queue<KeyValuePair<double, PlayerCapture>>();
+    private Queue<KeyValuePair<double, PlayerCapture>> captureHistory = new Queue<KeyValuePair<double, PlayerCapture>>();
     public LagCompensationSettings lagCompensationSettings = new LagCompensationSettings();
     private double lastCaptureTime;
     private bool _enabled = true;
@@ -66,7 +66,7 @@ public partial class ActiveWeapon : NetworkBehaviour
     void CreateCapture()
     {
         var capture = new PlayerCapture { position = transform.position, rotation = transform.rotation };
-        LagCompensation.Insert(captureDictionary, 10, NetworkTime.localTime, capture);
+        LagCompensation.Insert(captureHistory, 10, NetworkTime.localTime, capture);
     }
 
     private void FixedUpdate()
@@ -158,7 +158,7 @@ public partial class ActiveWeapon : NetworkBehaviour
 
     private void DrawGizmo()
     {
-        foreach (var capture in captureDictionary)
+        foreach (var capture in captureHistory)
         {
             Debug.DrawLine(capture.Value.position, capture.Value.position + new Vector3(0, 1, 0), Color.green, 10.0f);
         }
@@ -199,15 +199,15 @@ public partial class ActiveWeapon : NetworkBehaviour
 
         Vector3 eulerRotation = currentCapture.rotation.eulerAngles;
 
-        float a1 = (float)(rtt / 2 / lagCompensationSettings.captureInterval);
+        float halfRttInCaptures = (float)(rtt / 2 / lagCompensationSettings.captureInterval);
 
-        Vector3 a = currentCapture.position - previousCapture.position;
-        double speed = (double)a.magnitude / Time.deltaTime;
+        Vector3 positionDelta = currentCapture.position - previousCapture.position;
+        double speed = (double)positionDelta.magnitude / Time.deltaTime;
 
 
-        Debug.Log(string.Format("rtt : {0}, angle: {1}, position: {2}", rtt, angle, a.magnitude));
+        Debug.Log(string.Format("rtt : {0}, angle: {1}, position: {2}", rtt, angle, positionDelta.magnitude));
 
-        Vector3 predictedPosition = currentCapture.position + a.normalized * (float)(a.magnitude * (rtt / 2));
+        Vector3 predictedPosition = currentCapture.position + positionDelta.normalized * (float)(positionDelta.magnitude * (rtt / 2));
 
         var capture = new PlayerCapture { position = currentCapture.position, rotation = targetRotation };
 
