@@ -39,7 +39,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void J16_Sha256IsLowercaseHexOfUtf8Bytes()
+    public void Sha256IsLowercaseHexOfUtf8Bytes()
     {
         Assert.Equal("e3b0c44298fc1c149afbf4c8996fb92427ae41e4649b934ca495991b7852b855", Protector.sha256(""));
         Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", Protector.sha256("abc"));

@@ -7,8 +7,8 @@ using Mirror;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job of ../shared/JOBS.md, through the example's scene and host start, played as a player would.</summary>
-public class JobTests
+/// <summary>One test for each thing the game does, through the example's scene and host start, played as a player would.</summary>
+public class GameplayTests
 {
     readonly Scene scene = Scene.Start();
     GameObject host => scene.host;
@@ -46,7 +46,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J1_WalkMovesAlongTheBodysFacingAtMoveSpeedOrAimSpeed()
+    public void WalkMovesAlongTheBodysFacingAtMoveSpeedOrAimSpeed()
     {
         Play(10);
         host.transform.rotation = Quaternion.Euler(0, 180, 0);
@@ -70,7 +70,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_JumpRisesAboutJumpHeightLandsThenWalksAndIdles()
+    public void JumpRisesAboutJumpHeightLandsThenWalksAndIdles()
     {
         Play(10);
         Play(1, KeyCode.Space);
@@ -89,7 +89,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_CrouchResizesTheControllerMovesAtCrouchSpeedAndRestores()
+    public void CrouchResizesTheControllerMovesAtCrouchSpeedAndRestores()
     {
         var controller = host.GetComponent<CharacterController>();
         Play(10);
@@ -109,7 +109,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_ProneShiftsTheOffsetsAndCrouchPutsThemBackExactly()
+    public void ProneShiftsTheOffsetsAndCrouchPutsThemBackExactly()
     {
         var controller = host.GetComponent<CharacterController>();
         var shoulder = GameObject.FindGameObjectWithTag("VirtualCamera").GetComponent<Cinemachine3rdPersonFollow>();
@@ -136,7 +136,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_MouseTurnsTheCameraAndTheBodyFollowsAtRotationSpeed()
+    public void MouseTurnsTheCameraAndTheBodyFollowsAtRotationSpeed()
     {
         Play(10);
         var pitch = aim.yState.Value;
@@ -152,7 +152,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_TheAimPointSitsWhereTheCameraLooksAndTheGunPivotFacesIt()
+    public void TheAimPointSitsWhereTheCameraLooksAndTheGunPivotFacesIt()
     {
         var aimPoint = host.GetComponentInChildren<AimPointMovement>().transform;
         var pivot = host.GetComponent<GunPivotAim>().gunPivot;
@@ -167,7 +167,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_EachPlayerHoldsAWeaponInSlot0AndHReplacesTheHostPlayers()
+    public void EachPlayerHoldsAWeaponInSlot0AndHReplacesTheHostPlayers()
     {
         Play(1);
         foreach (var player in new[] { scene.host, scene.target })
@@ -195,7 +195,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_Alpha2ShowsTheSecondarySlotAndAlpha1ThePrimary()
+    public void Alpha2ShowsTheSecondarySlotAndAlpha1ThePrimary()
     {
         var slots = host.GetComponent<ActiveWeapon>().weaponSlots;
         Play(1);
@@ -206,7 +206,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_FiringShootsAtFireRateWithRecoilAndLettingGoRestartsThePattern()
+    public void FiringShootsAtFireRateWithRecoilAndLettingGoRestartsThePattern()
     {
         Play(10);
         var recoil = weapon.recoil;
@@ -229,7 +229,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_EachHitTakes25OffTheTargetAndTheWallTakesNothing()
+    public void EachHitTakes25OffTheTargetAndTheWallTakesNothing()
     {
         var target = scene.target.GetComponent<Health>();
         Play(10);
@@ -245,7 +245,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_ABouncedBulletKillsTheShooterWhoRespawnsFiveSecondsLater()
+    public void ABouncedBulletKillsTheShooterWhoRespawnsFiveSecondsLater()
     {
         var health = host.GetComponent<Health>();
         var bone = host.GetComponentInChildren<Rigidbody>();
@@ -279,7 +279,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_EDrawsTheLastTenCaptures()
+    public void EDrawsTheLastTenCaptures()
     {
         var positions = new List<Vector3>();
         Play(10);
@@ -293,7 +293,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_WalkingIntoThePickupSpawnsAWeaponButABodyWithoutActiveWeaponDoesNot()
+    public void WalkingIntoThePickupSpawnsAWeaponButABodyWithoutActiveWeaponDoesNot()
     {
         Play(10);
         scene.weaponPrefab.tag = "Picked up";
@@ -309,7 +309,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_ThePlatformGoesOutAndBackOnTheServer()
+    public void ThePlatformGoesOutAndBackOnTheServer()
     {
         var platform = scene.platform.GetComponent<Platform>();
         var xs = new List<float>();
@@ -326,7 +326,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_WalkingIntoTheCratePushesItUnlessItIsKinematic()
+    public void WalkingIntoTheCratePushesItUnlessItIsKinematic()
     {
         var crate = scene.crate.GetComponent<Rigidbody>();
         Play(10);
