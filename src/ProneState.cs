@@ -71,7 +71,7 @@ public class ProneState : IState
         _animator.SetFloat(Speed, vertical);
         _animator.SetFloat(Strafe, horizontal);
 
-        var animSpeed = _speed;
+        var speed = _speed;
         bool requestCrouch = Input.GetKeyDown(KeyCode.LeftControl) || Input.GetKeyDown(KeyCode.C) ||
                              Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Z);
         if (requestCrouch)
@@ -83,7 +83,7 @@ public class ProneState : IState
         
         if (Input.GetMouseButton(1))
         {
-            animSpeed = _aimSpeed;
+            speed = _aimSpeed;
             _animator.SetBool(IsAiming, true);
             // Aiming halves the animation rate and switches movement to the aim speed.
             _animator.SetFloat(AnimSpeed, 0.5f);
@@ -95,7 +95,7 @@ public class ProneState : IState
         }
         
         // move
-        Move(direction,animSpeed);
+        Move(direction,speed);
     }
 
     public void Exit()
@@ -113,8 +113,8 @@ public class ProneState : IState
     private Vector3 ReadInput(float horizontal, float vertical)
     {
         // Movement is relative to the body, which the aim controller turns toward the camera yaw.
-        var cameraTransform = _characterController.transform;
-        var direction = cameraTransform.forward * vertical + cameraTransform.right * horizontal;
+        var transform = _characterController.transform;
+        var direction = transform.forward * vertical + transform.right * horizontal;
         // Zero input stays zero after Normalize. Since y is cleared after normalizing, a tilted
         // forward gives a horizontal length below 1.
         direction.Normalize();
